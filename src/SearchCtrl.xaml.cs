@@ -258,6 +258,30 @@ namespace SearchCtrlLibraryBG
         }
 
         /// <summary>
+        /// Pads each cell of SearchResult with trailing spaces up to the largest byte length in its
+        /// column, so every column starts at the same place on each line of the drop-down. A second
+        /// call changes nothing.
+        /// </summary>
+        private void HandleResult()
+        {
+            int i, j, maxLen;
+            SetResultByteLen();
+            for (j = 0; j < ArrayColumn; j++)
+            {
+                maxLen = 0;
+                for (i = 0; i < Resultlen; i++)
+                {
+                    if (ResultByteLen[i, j] > maxLen)
+                        maxLen = ResultByteLen[i, j];
+                }
+                for (i = 0; i < Resultlen; i++)
+                {
+                    SearchResult[i, j] = SearchResult[i, j] + new string(' ', maxLen - ResultByteLen[i, j]);
+                }
+            }
+        }
+
+        /// <summary>
         /// Builds one display line per match by joining its columns with four spaces. For example,
         /// the row {"ab","12","x"} becomes "ab    12    x". In header-sequence mode column 0 is
         /// left out, giving "12    x".
@@ -334,11 +358,11 @@ namespace SearchCtrlLibraryBG
             }
             if (IsHeaderSequenceSearch)
             {
-                reslut = SearchResult[firstIndex, 1].ToString();
+                reslut = SearchResult[firstIndex, 1].TrimEnd();
             }
             else
             {
-                reslut = SearchResult[firstIndex, 0].ToString();
+                reslut = SearchResult[firstIndex, 0].TrimEnd();
             }
             return reslut;
         }
