@@ -24,6 +24,10 @@ namespace Example
             };
             SearchCtrl searchCtrl = new SearchCtrl("Type to search", true);
             searchCtrl.SetSearchArray(table, table.GetLength(0), table.GetLength(1));
+            // The control is as tall as its text box, at the top of the window, so the list has
+            // room to drop down below it.
+            searchCtrl.SearchCtrlHeight = 30;
+            searchCtrl.VerticalAlignment = VerticalAlignment.Top;
             Window window = new Window
             {
                 Title = "SearchCtrl example",

@@ -330,6 +330,8 @@ namespace SearchCtrlLibraryBG
             if (ltb_Item.HasItems)
             {
                 ListBoxItem lbi = (ListBoxItem)(this.ltb_Item.ItemContainerGenerator.ContainerFromItem(ltb_Item.SelectedItem));
+                // Removed first, so an item selected more than once still runs the pick only once.
+                lbi.MouseLeftButtonUp -= new MouseButtonEventHandler(lbi_MouseLeftButtonUp);
                 lbi.MouseLeftButtonUp += new MouseButtonEventHandler(lbi_MouseLeftButtonUp);
             }
             
