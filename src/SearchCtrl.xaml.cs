@@ -115,20 +115,19 @@ namespace SearchCtrlLibraryBG
         /// </summary>
         private void txb_Search_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string preStr2, preStr;
-            preStr2 = txb_Search.Text;
+            string preStr;
+            preStr = txb_Search.Text;
             if (ltb_Item != null)ltb_Item.Items.Clear();
-            while (preStr2.StartsWith(" "))
+            while (preStr.StartsWith(" "))
             {
-                if (preStr2.Length > 0)
-                    preStr2 = preStr2.Remove(0, 1);
+                if (preStr.Length > 0)
+                    preStr = preStr.Remove(0, 1);
                 else break;
             }
-            while (preStr2.EndsWith(" ") && preStr2.Length > 0)
+            while (preStr.EndsWith(" ") && preStr.Length > 0)
             {
-                preStr2 = preStr2.Remove(preStr2.Length - 1);               
+                preStr = preStr.Remove(preStr.Length - 1);               
             }
-            preStr = preStr2;
             SetResult(preStr);
             if (Resultlen > 0)
             {
@@ -231,12 +230,10 @@ namespace SearchCtrlLibraryBG
             int len = 0;
             int i;
             int strLen = str.Length;
-            string str1 = "";
             int iTemp = 0;
             for (i = 0; i < strLen; i++)
             {
-                str1 = str.Substring(i, 1);
-                iTemp = Convert.ToChar(str1);
+                iTemp = str[i];
                 if (iTemp < 0 || iTemp > 127)
                     len += 2;
                 else len++;
@@ -636,13 +633,10 @@ namespace SearchCtrlLibraryBG
             }
             else
             {
-                string a = System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key).ToString();
-                int keyCode = Convert.ToInt32(a);
-                string strTemp;
+                int keyCode = System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key);
                 if (!(keyCode >= 37 && keyCode <= 40) && keyCode != 13)
                 {
-                    strTemp = txb_Search.Text.ToString();
-                    txb_Search.SelectionStart = strTemp.Length;
+                    txb_Search.SelectionStart = txb_Search.Text.Length;
                     txb_Search.Focus();
                 }
             }
