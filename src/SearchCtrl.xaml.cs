@@ -15,7 +15,7 @@ namespace SearchCtrlLibraryBG
     {
         public string PromptString = "";
         public string SelStr = "";
-        string[,] SearchArry;//輸入可搜尋的陣列資料
+        string[,] SearchArray;//輸入可搜尋的陣列資料
         int ArrayRow;//輸入陣列之列數
         int ArrayColumn;//輸入陣列之行數
         int Resultlen;//查詢結果字數
@@ -149,12 +149,12 @@ namespace SearchCtrlLibraryBG
             int i, j;
             ArrayRow = m;
             ArrayColumn = n;
-            SearchArry = new string[m, n];
+            SearchArray = new string[m, n];
             for (i = 0; i < m; i++)
             {
                 for (j = 0; j < n; j++)
                 {
-                    SearchArry[i, j] = SearchStr[i, j];
+                    SearchArray[i, j] = SearchStr[i, j];
                 }
             }
 
@@ -170,25 +170,25 @@ namespace SearchCtrlLibraryBG
             int i = 0, j = 0, k = 0;
             // One flag per table row: 1 marks a row that matched, so the copy loop below can pick
             // the rows out in order.
-            int[] ConnStarting = new int[ArrayRow];
+            int[] RowMatched = new int[ArrayRow];
             
 
             for (i = 0; i < ArrayRow; i++)
             {
-                ConnStarting[i] = 0;
+                RowMatched[i] = 0;
             }
             int countsum = 0;
             if (strStart != "")
             {
                 for (i = 0; i < ArrayRow; i++)
                 {
-                    string strA = SearchArry[i, 0].ToLower();
+                    string strA = SearchArray[i, 0].ToLower();
                     string strB = strStart.ToLower();
                     // A row matches on either an exact-case prefix or a lower-cased prefix, so
                     // "Ab" finds both "ABC" and "abc".
-                    if (SearchArry[i, 0].StartsWith(strStart) || strA.StartsWith(strB))
+                    if (SearchArray[i, 0].StartsWith(strStart) || strA.StartsWith(strB))
                     {                        
-                        ConnStarting[i] = 1;
+                        RowMatched[i] = 1;
                         countsum++;
                     }
                 }
@@ -203,13 +203,13 @@ namespace SearchCtrlLibraryBG
                 // i-th match lands in slot i.
                 while (i < countsum)
                 {
-                    while (ConnStarting[j] != 1 && j < ArrayRow)
+                    while (RowMatched[j] != 1 && j < ArrayRow)
                     {
                         j++;
                     }
                     for (k = 0; k < ArrayColumn; k++)
                     {
-                        SearchResult[i, k] = SearchArry[j, k];
+                        SearchResult[i, k] = SearchArray[j, k];
                     }
                     i++;
                     j++;
@@ -341,9 +341,9 @@ namespace SearchCtrlLibraryBG
         /// </summary>
         public string SelectedStr()//取得被選取的值
         {
-            string reslut = "";
+            string result = "";
             int lbtCount = ltb_Item.Items.Count;
-            int firstIndex = 0;
+            int focusedIndex = 0;
             if (ltb_Item.HasItems)
             {
                 for (int i = 0; i < lbtCount; i++)
@@ -351,19 +351,19 @@ namespace SearchCtrlLibraryBG
                     ListBoxItem lbi = (ListBoxItem)(this.ltb_Item.ItemContainerGenerator.ContainerFromIndex(i));
                     if (lbi.IsFocused)
                     {
-                        firstIndex = i;
+                        focusedIndex = i;
                     }
                 }
             }
             if (IsHeaderSequenceSearch)
             {
-                reslut = SearchResult[firstIndex, 1].TrimEnd();
+                result = SearchResult[focusedIndex, 1].TrimEnd();
             }
             else
             {
-                reslut = SearchResult[firstIndex, 0].TrimEnd();
+                result = SearchResult[focusedIndex, 0].TrimEnd();
             }
-            return reslut;
+            return result;
         }
 
 
