@@ -336,8 +336,8 @@ namespace SearchCtrlLibraryBG
 
         /// <summary>
         /// The chosen row is the list item that holds keyboard focus. It falls back to row 0 when
-        /// no item is focused. The returned value must match the column left out of the display:
-        /// column 1 in header-sequence mode, column 0 otherwise.
+        /// no item is focused. It returns the row's column 1 in header-sequence mode, where column 0
+        /// is left out of the display, and its column 0 otherwise.
         /// </summary>
         public string SelectedStr()//取得被選取的值
         {
